@@ -452,6 +452,7 @@ namespace IngredConvert {
             unitType = UnitType.None;
             unit = "";
             oldQty = 0;
+            origMatch = null;
 
             origValue = input;
             if (!parse()) return "";
@@ -539,6 +540,15 @@ namespace IngredConvert {
             }
             return true;
         }
+    }
+
+    /// <summary>
+    /// One conversion request for IngredientConverter.Convert(testUnit).
+    /// </summary>
+    public class testUnit {
+        public string input { get; set; }
+        public IngredientConverter.Calc calc { get; set; }
+        public double mod { get; set; }
     }
 
     static class RegexExt {
