@@ -4,27 +4,20 @@ using static IngredConvert.IngredientConverter.Calc;
 
 public class IngredientConverterTests {
     [Theory]
+    // volume
     [InlineData("1 cup 2 tbsp", Mult, 3, "3-1/3c 2 tsp")]
     [InlineData("3 c", Div, 4, "3/4c")]
     [InlineData("1 1/2 tsp", Mult, 1, "1/2 TBSP")]
     [InlineData("0.1 tsp", Mult, 1, "0 (remainder 0.1 tsp)")]
-    public void Volume(string input, IngredientConverter.Calc calc, double mod, string expected) {
-        Assert.Equal(expected, new IngredientConverter().Convert(input, calc, mod));
-    }
-
-    [Theory]
+    // weight
     [InlineData("5 #", Div, 3, "1 lb 10 5/8 oz")]
     [InlineData("12 oz", Mult, 1, "3/4 lb")]
-    public void Weight(string input, IngredientConverter.Calc calc, double mod, string expected) {
-        Assert.Equal(expected, new IngredientConverter().Convert(input, calc, mod));
-    }
-
-    [Theory]
+    // any other unit
     [InlineData("1 egg", Div, 3, "1/3 egg")]
     [InlineData("2 1/2 eggs", Mult, 1, "2 1/2 eggs")]
     [InlineData("1 egg", Div, 3.3, "0.303 egg")]
     [InlineData("20.5 eggs", Mult, 1, "20 eggs")]
-    public void OtherUnits(string input, IngredientConverter.Calc calc, double mod, string expected) {
+    public void ConvertsAmount(string input, IngredientConverter.Calc calc, double mod, string expected) {
         Assert.Equal(expected, new IngredientConverter().Convert(input, calc, mod));
     }
 
