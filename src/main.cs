@@ -420,7 +420,7 @@ namespace IngredConvert {
         private List<string> tbspAbbrev = new List<string> { "tb", "tbl", "tbsp", "tbsps", "table", "tables", "tablesp", "tablespoon", "tablespoons", };
         private List<string> tspAbbrev = new List<string> { "tsp", "t", "tspoon", "tspoons", "teaspoon", "teaspoons", };
         private List<string> volumeAbbrev = new List<string>();
-        private List<string> poundsAbbrev = new List<string> { "pound", "lb", "lbs", "#", };
+        private List<string> poundsAbbrev = new List<string> { "pound", "pounds", "lb", "lbs", "#", };
         private List<string> ozAbbrev = new List<string> { "ounce", "ounces", "oz", };
         private List<string> weightAbbrev = new List<string>();
 

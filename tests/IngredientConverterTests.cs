@@ -12,6 +12,7 @@ public class IngredientConverterTests {
     // weight
     [InlineData("5 #", Div, 3, "1 lb 10 5/8 oz")]
     [InlineData("12 oz", Mult, 1, "3/4 lb")]
+    [InlineData("2 pounds 4 ounces", Mult, 1, "2 1/4 lb")]
     // any other unit
     [InlineData("1 egg", Div, 3, "1/3 egg")]
     [InlineData("2 1/2 eggs", Mult, 1, "2 1/2 eggs")]
