@@ -28,7 +28,7 @@ namespace IngredConvert {
             // remainder is always under 1/8, so from about 1.9 tsp or oz up (origQty 15 or more)
             // it is always discarded. With gran 1 this happens from 15 units up. Example: 20.05
             // tsp gives origQty 160.4 and 160.4/15 ≈ 10.7 > 0.05, so the result is exactly 20 tsp.
-            if (origQty / (15) > remainder) {
+            if (origQty / 15 > remainder) {
                 remainder = 0;
                 origQty = qtyWhole;
             }
@@ -48,10 +48,9 @@ namespace IngredConvert {
         protected abstract string toString();
         public override string ToString() {
             string s = toString().Trim();
-            bool remaindersHandled = this.remaindersHandled();
             // An empty measure string still gets a leading "0", so the remainder text does not
             // stand alone.
-            if (!remaindersHandled && remainder >= 0.001) {
+            if (!remaindersHandled() && remainder >= 0.001) {
                 if (s == "") s = "0";
                 s += string.Format(" (remainder {0:0.###} {1})", remainder, minWholeUnit());
             }
@@ -350,7 +349,6 @@ namespace IngredConvert {
         public miscConverter(double qty) : base(qty) { }
 
         protected override string toString() {
-            string fmts = "{0:0.###} " + Units;
             // Only whole units are left, either because the remainder was dropped in the base
             // constructor or because there was none.
             if (remainder == 0) return qtyWhole + " " + Units;
@@ -359,7 +357,7 @@ namespace IngredConvert {
             // Fractions with large denominators are hard to read, so a decimal is shown instead.
             // Sixteenths are still allowed.
             if (f.Denominator > 10 && f.Denominator != 16) {
-                return string.Format(fmts, origQty);
+                return string.Format("{0:0.###} " + Units, origQty);
             }
             return (qtyWhole > 0 ? qtyWhole + " " : "") + f.ToString() + " " + Units;
         }
@@ -488,13 +486,12 @@ namespace IngredConvert {
                 // Each capture is matched again on its own, so that capture 0 of every named group
                 // belongs to this part alone.
                 m = regex.Match(meas.ToString());
-                int i = 0;
-                string integer = m.Groups["integer"].GroupCapture(i);
-                string dec = m.Groups["decimal"].GroupCapture(i);
-                string fracint = m.Groups["fracint"].GroupCapture(i);
-                string num = m.Groups["numtor"].GroupCapture(i);
-                string den = m.Groups["dentor"].GroupCapture(i);
-                string u = m.Groups["unit"].Captures[i].ToString();
+                string integer = m.Groups["integer"].GroupCapture(0);
+                string dec = m.Groups["decimal"].GroupCapture(0);
+                string fracint = m.Groups["fracint"].GroupCapture(0);
+                string num = m.Groups["numtor"].GroupCapture(0);
+                string den = m.Groups["dentor"].GroupCapture(0);
+                string u = m.Groups["unit"].Captures[0].ToString();
 
                 double qty;
                 if (!string.IsNullOrEmpty(integer)) qty = int.Parse(integer);
